@@ -78,9 +78,11 @@ namespace Windows.Devices.Bluetooth
                 if (!linked() || frames.IsAddingCompleted)
                     return false;
                 pending.AddRange(piece);
-                while (pending.Count >= 5 && pending.Count >= 5 + pending[3] + (pending[4] << 8))
+                while (pending.Count >= 5)
                 {
                     int size = 5 + pending[3] + (pending[4] << 8);
+                    if (pending.Count < size)
+                        break;
                     frames.Add(pending.GetRange(0, size).ToArray());
                     pending.RemoveRange(0, size);
                 }
