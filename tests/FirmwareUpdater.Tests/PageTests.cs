@@ -51,6 +51,33 @@ namespace FirmwareUpdater.Tests
         }
 
         [Fact]
+        public void GuideLinkOpensBluetoothSettingsAndChecksAgainOnceTheyClose()
+        {
+            Environment.SetEnvironmentVariable("STUB_BLUETOOTH", "off");
+            try
+            {
+                Form guide = Ui.Page(Ui.Start());
+                Ui.Run(() =>
+                {
+                    LinkLabel link = Ui.Field<LinkLabel>(guide, "labelNote2");
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                });
+                // The user turns Bluetooth on in the settings; the page checks again once they close.
+                Environment.SetEnvironmentVariable("STUB_BLUETOOTH", "on");
+
+                Ui.WaitFor(() => Ui.Field<Button>(guide, "buttonNext").Enabled);
+                Assert.True(Ui.Run(() => Ui.Field<Label>(guide, "labelNote1").Text == WelsaTec.Localization.ResourceStr.laptoppower
+                    && Ui.Field<LinkLabel>(guide, "labelNote2").Text == WelsaTec.Localization.ResourceStr.shutdownrazerapps));
+                Ui.Leave(guide);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STUB_BLUETOOTH", null);
+            }
+        }
+
+        [Fact]
         public void RetryPageNextReturnsToUpdatePage()
         {
             appContextDevice app = Ui.Start();
