@@ -58,6 +58,7 @@ namespace BLE_Common
         private bool _isData;
         byte[] _resultData;
         int _dataSize;
+        int _dataPos;
 
 
         public BleViewModel()
@@ -110,6 +111,10 @@ namespace BLE_Common
         {
             try
             {
+                if (watcher != null && (watcher.Status == DeviceWatcherStatus.Started || watcher.Status == DeviceWatcherStatus.EnumerationCompleted))
+                {
+                    watcher.Stop();
+                }
                 watcher = DeviceInformation.CreateWatcher(_aqsAllBLEDevices, _requestedBLEProperties, DeviceInformationKind.AssociationEndpoint);
                 watcher.Added += (DeviceWatcher sender, DeviceInformation devInfo) =>
                 {
@@ -145,15 +150,18 @@ namespace BLE_Common
         }
 
 
-        public async void CloseDevice()// Close the device
+        public async Task CloseDevice()// Close the device
         {
+            if (_notifyCharacteristic != null)
+            {
+                GattCommunicationStatus gattCommunicationStatus = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                GattClientCharacteristicConfigurationDescriptorValue.None); ;
+            }
+
             if (_selectedDevice != null)
             {
                 _selectedDevice.Dispose();
             }
-
-            GattCommunicationStatus gattCommunicationStatus = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
-            GattClientCharacteristicConfigurationDescriptorValue.None); ;
         }
 
         public async Task OpenDevice(string deviceName)
@@ -169,7 +177,7 @@ namespace BLE_Common
                 {
                     if (_selectedDevice != null)
                     {
-                        CloseDevice();
+                        await CloseDevice();
                     }
                     _selectedDevice = await BluetoothLEDevice.FromIdAsync(id).AsTask().TimeoutAfter(_timeout);
 
@@ -209,9 +217,11 @@ namespace BLE_Common
                                     if (_writeCharacteristic != null && _notifyCharacteristic != null) //Characteristic exist
                                     {
 
-                                        await SubscribeToCharacteristic();
-                                        MessageChanged(MsgType.Connect_Result, "Success!");
-                                        return;
+                                        if (await SubscribeToCharacteristic())
+                                        {
+                                            MessageChanged(MsgType.Connect_Result, "Success!");
+                                            return;
+                                        }
                                     }
                                     else
                                     {
@@ -236,7 +246,7 @@ namespace BLE_Common
             }
         }
 
-        public async Task SubscribeToCharacteristic()//open notify
+        public async Task<bool> SubscribeToCharacteristic()//open notify
         {
             try
             {
@@ -248,15 +258,16 @@ namespace BLE_Common
                     _notifyCharacteristic.ValueChanged += Characteristic_ValueChanged;
                 }
                 await Task.Delay(100);
+                return gattCommunicationStatus == GattCommunicationStatus.Success;
             }
             catch (Exception)
             {
-
+                return false;
             }
         }
         public bool GetDeviceConnectStatus()
         {
-            if (_selectedDevice.ConnectionStatus == BluetoothConnectionStatus.Connected)
+            if (_selectedDevice != null && _selectedDevice.ConnectionStatus == BluetoothConnectionStatus.Connected)
             {
                 return true;
             }
@@ -304,6 +315,8 @@ namespace BLE_Common
             catch (Exception e)
             {
                 System.Console.WriteLine("Send Command: " + e.Message);
+                MessageChanged(MsgType.SendCmd_Result, "Send Command Fail! " + e.Message);
+                return;
             }
             MessageChanged(MsgType.SendCmd_Result, "Device isn't connected!");
 
@@ -326,6 +339,7 @@ namespace BLE_Common
                 if (_dataSize > data.Length)
                 {
                     _isData = true;
+                    _dataPos = data.Length;
 
                     Array.Copy(data, 0, _resultData, 0, data.Length);
 
@@ -342,25 +356,20 @@ namespace BLE_Common
             }
             else
             {
-                int pos = 1;
-
-                for (int i = _dataSize; i / 20 > 1; i -= 20)
-                {
-                    pos++;
-                    if (_isData && _resultData != null && pos * 20 + data.Length <= _resultData.Length)
-                    {
-                        Array.Copy(data, 0, _resultData, pos * 20, data.Length);
-                    }
-
-                }
                 if (_isData)
                 {
-                    if (_resultData == null || data.Length > _dataSize || _dataSize > _resultData.Length)
+                    if (_resultData == null || data.Length > _dataSize - _dataPos || _dataSize > _resultData.Length)
                     {
                         _isData = false;
                         return;
                     }
-                    Array.Copy(data, 0, _resultData, _dataSize - data.Length, data.Length);
+                    // Each packet follows the ones before it; the message is whole at its size.
+                    Array.Copy(data, 0, _resultData, _dataPos, data.Length);
+                    _dataPos += data.Length;
+                    if (_dataPos < _dataSize)
+                    {
+                        return;
+                    }
                     _isData = false;
                     string result = Utilities.FormatValue(args.CharacteristicValue, DataFormat.Hex);
                     MessageChanged(MsgType.Notify_Event, result, _resultData);

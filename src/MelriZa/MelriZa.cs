@@ -535,11 +535,14 @@ namespace MelriZa
 
         public bool ParseFWFile(string fw_path, string file_size, string fw_sector)
         {
+            FileStream FSObj = null;
+            BinaryWriter BWObj = null;
+            ResourceSet rSet = null;
             try
             {
-                FileStream FSObj = new FileStream(fw_path, FileMode.Create);
-                BinaryWriter BWObj = new BinaryWriter(FSObj);
-                ResourceSet rSet = new ResourceSet(Common.resfile);
+                FSObj = new FileStream(fw_path, FileMode.Create);
+                BWObj = new BinaryWriter(FSObj);
+                rSet = new ResourceSet(Common.resfile);
                 Int64 filesize = System.Convert.ToInt64(rSet.GetObject(file_size));
                 Int32 index = 0;
                 Int64 i = 0;
@@ -557,6 +560,9 @@ namespace MelriZa
             catch (Exception e1)
             {
                 Console.WriteLine(e1.Message);
+                BWObj?.Close();
+                FSObj?.Close();
+                rSet?.Close();
                 return false;
             }
         }

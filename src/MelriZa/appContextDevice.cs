@@ -34,13 +34,14 @@ namespace MelriZa
             {
                 CLocalize local = CLocalize.getInstance();
                 // The culture is set before any form is constructed so that forms reading
-                // localized strings get the chosen language; if this fails, a message is shown and
-                // no form is created.
+                // localized strings get the chosen language; if this fails, a message is shown, no
+                // form is created and the program ends.
                 Thread.CurrentThread.CurrentUICulture = local.getCulture();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                Process.GetCurrentProcess().Kill();
                 return;
             }
 

@@ -51,8 +51,8 @@ namespace WelsaTec
       this.labelPleaseNote.Text = ResourceStr.welcomenote;
       this.labelNote1.Text = ResourceStr.laptoppower;
       this.labelNote2.Text = ResourceStr.shutdownrazerapps;
-      this.IsNotWin81AndLater();
-      this.IsNotBLESupport();
+      if (this.IsNotWin81AndLater())
+        this.IsNotBLESupport();
     }
 
     private void buttonCancel_Click(object sender, EventArgs e)
@@ -204,9 +204,9 @@ namespace WelsaTec
     {
       if (!this.isBlePrompt)
         return;
-      this.mBLESetting = Process.Start("bthprops.cpl");
       if (this.backgroundWorker_open_bt_setting.IsBusy)
         return;
+      this.mBLESetting = Process.Start("bthprops.cpl");
       this.backgroundWorker_open_bt_setting.RunWorkerAsync();
     }
 
@@ -214,13 +214,13 @@ namespace WelsaTec
     {
       do
         ;
-      while (!this.mBLESetting.HasExited);
+      while (this.mBLESetting != null && !this.mBLESetting.HasExited);
       Thread.Sleep(2000);
     }
 
     private void backgroundWorker_open_bt_setting_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
     {
-      this.mBLESetting.Dispose();
+      this.mBLESetting?.Dispose();
       this.mBLESetting = (Process) null;
       int num1 = 100;
       int num2 = 1000 / num1;

@@ -439,10 +439,10 @@ namespace WelsaTec
             {
                 case 1:
                     bool bRequestUpgradeRes = ota_cmd_request_upgrade(data);
-                    state = eSTATE.STATE_TRANSFERING;
 
                     if (bRequestUpgradeRes)
                     {
+                        state = eSTATE.STATE_TRANSFERING;
                         requestRemoteParameters();
                     }
                     else
@@ -561,10 +561,10 @@ namespace WelsaTec
             // valid data
             for (int i = 0; i < 4; ++i)
             {
-                tmpBytes[i] = Convert.ToByte(fwVersion.Substring(i, 1));
+                tmpBytes[i] = Convert.ToByte(fwVersion.Split('.')[i]);
             }
 
-            finalTLV = assembleTLV(0x01, fwVersion.Length, tmpBytes);
+            finalTLV = assembleTLV(0x01, tmpBytes.Length, tmpBytes);
             subTLVs.Add(finalTLV);
 
             tmpBytes = new byte[2];
@@ -609,7 +609,8 @@ namespace WelsaTec
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < 4; i++)
             {
-               
+                if (i > 0)
+                    builder.Append('.');
                 builder.Append(((int)tmpBytes[i]).ToString("D"));
             }
 
@@ -842,12 +843,12 @@ namespace WelsaTec
                         }
                         else
                         {
-                            bytes = new byte[10 + tmpLength];
+                            bytes = new byte[6 + tmpLength];
                             bytes[0] = 0x09;
                             bytes[1] = 0x04;
                             bytes[2] = 0x80;
-                            bytes[3] = (byte)(tmpLength + 1 + 4);
-                            bytes[4] = (byte)((tmpLength + 1 + 4) >> 8);
+                            bytes[3] = (byte)(tmpLength + 1);
+                            bytes[4] = (byte)((tmpLength + 1) >> 8);
                             bytes[5] = (byte)(i % 256);
 
                             Array.Copy(tmpBytes, 0, bytes, 6, tmpLength);
@@ -1045,6 +1046,10 @@ namespace WelsaTec
             while (true)
             {
                 Thread.Sleep(50);
+
+                // The page is closing: it neither waits nor fails any more.
+                if (this.backgroundWorker_transfer_timeout.CancellationPending)
+                    return;
 
                 if (mbUpgrade)
                 {

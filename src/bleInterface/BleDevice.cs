@@ -45,7 +45,7 @@ namespace bleInterface
         {
             Log.Info("BLE disconnecting from " + Name);
             viewModel.MessageChanged -= ViewModel_MessageChanged;
-            viewModel.CloseDevice();
+            _ = viewModel.CloseDevice();
         }
 
         public async Task<bool> SendCommand(byte[] command)

@@ -1,10 +1,11 @@
 /*
  * Stand-in for the speaker behind the Bluetooth LE link: the peripheral side of its OTA service.
  * It joins the 64-byte writes into frames by their length field and answers each frame from its
- * own thread, by notifications, as the device does:
+ * own thread, by notifications of at most 20 bytes each (the default ATT MTU of 23, less 3), so a
+ * longer frame goes out in several, as the device does:
  *   cmd 1 (status request): takes the image length from the VRAM field and answers the 0x7F
  *     status TLV and its fields (battery threshold, version name, board name, hardware revision,
- *     version code, feature support with the CRC bit);
+ *     version code, feature support with the CRC bit, unless STUB_SPEAKER_CRC=0);
  *   cmd 2: answers its parameters, among them an OTA unit of 128 bytes;
  *   cmd 9 (app ready): asks for the image four units at a time (cmd 3: offset, length, and a
  *     bitmap whose zero bits are the units it still lacks);
@@ -31,6 +32,7 @@ namespace Windows.Devices.Bluetooth
         private const byte Server = 0x09;
         private const int OtaUnit = 128;
         private const int UnitsPerRequest = 4;
+        private const int NotifySize = 20;
 
         private readonly Func<bool> linked;
         private readonly GattCharacteristic notify;
@@ -113,7 +115,7 @@ namespace Windows.Devices.Bluetooth
                         Packet(frame[5], frame.Skip(10).Take(length - 5).ToArray(), BitConverter.ToUInt32(frame, 6));
                         break;
                     case 4:
-                        Packet(frame[5], frame.Skip(6).Take(length - 5).ToArray(), null);
+                        Packet(frame[5], frame.Skip(6).Take(length - 1).ToArray(), null);
                         break;
                     case 6:
                         Answer(6, Field(1, (byte)(Image != null ? 1 : 0)));
@@ -134,7 +136,7 @@ namespace Windows.Devices.Bluetooth
             }
             byte[] version = (Environment.GetEnvironmentVariable("STUB_HID_FW_VERSION") ?? "1.0.2.0").Split('.').Select(byte.Parse).ToArray();
             Answer(1, Field(0x7F, 0, 0, 0, 0), Field(4, 30), Field(5, version), Field(6, Encoding.ASCII.GetBytes(Name)),
-                Field(7, 1), Field(8, version.Reverse().ToArray()), Field(9, 0x01));
+                Field(7, 1), Field(8, version.Reverse().ToArray()), Field(9, (byte)(Environment.GetEnvironmentVariable("STUB_SPEAKER_CRC") == "0" ? 0 : 1)));
         }
 
         private void Request()
@@ -178,7 +180,9 @@ namespace Windows.Devices.Bluetooth
         private void Answer(byte command, params byte[][] fields)
         {
             byte[] tlvs = fields.SelectMany(field => field).ToArray();
-            notify.Notify(new byte[] { Server, command, 0x80, (byte)tlvs.Length, (byte)(tlvs.Length >> 8) }.Concat(tlvs).ToArray());
+            byte[] frame = new byte[] { Server, command, 0x80, (byte)tlvs.Length, (byte)(tlvs.Length >> 8) }.Concat(tlvs).ToArray();
+            for (int start = 0; start < frame.Length; start += NotifySize)
+                notify.Notify(frame.Skip(start).Take(NotifySize).ToArray());
         }
 
         private static byte[] Field(byte type, params byte[] value)

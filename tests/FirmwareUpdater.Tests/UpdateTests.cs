@@ -32,21 +32,55 @@ namespace FirmwareUpdater.Tests
             return update;
         }
 
-        [Fact]
-        public void UpdateSendsTheFirmwareToTheSpeakerAndOpensCongratulations()
+        /// <summary>A speaker without CRC support takes the image units without their CRC32.</summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("0")]
+        public void UpdateSendsTheFirmwareToTheSpeakerAndOpensCongratulations(string crc)
         {
-            appContextDevice app = Ui.Start();
-            Form update = OpenUpdatePageStep2(app);
-            Assert.Equal("Current Version: 1.0.2.0", Ui.Run(() => Ui.Field<Label>(update, "label_cur_ver").Text));
-            Assert.Equal("Latest Version: 1.0.3.0", Ui.Run(() => Ui.Field<Label>(update, "label_target_ver").Text));
-            Assert.True(Ui.Run(() => Ui.Field<Button>(update, "buttonNext").Enabled));
+            Environment.SetEnvironmentVariable("STUB_SPEAKER_CRC", crc);
+            try
+            {
+                appContextDevice app = Ui.Start();
+                Form update = OpenUpdatePageStep2(app);
+                Assert.Equal("Current Version: 1.0.2.0", Ui.Run(() => Ui.Field<Label>(update, "label_cur_ver").Text));
+                Assert.Equal("Latest Version: 1.0.3.0", Ui.Run(() => Ui.Field<Label>(update, "label_target_ver").Text));
+                Assert.True(Ui.Run(() => Ui.Field<Button>(update, "buttonNext").Enabled));
 
-            Ui.Click(update, "buttonNext");
-            // The update page closes with NextPage at FormCongratulation.
-            Ui.WaitFor(() => Ui.Field<Form>(app, "currForm") is Form_Success);
+                Ui.Click(update, "buttonNext");
+                // The update page closes with NextPage at FormCongratulation.
+                Ui.WaitFor(() => Ui.Field<Form>(app, "currForm") is Form_Success);
 
-            Assert.Equal(Firmware(), Speaker.Last.Image);
-            Ui.Leave(Ui.Page(app));
+                Assert.Equal(Firmware(), Speaker.Last.Image);
+                Ui.Leave(Ui.Page(app));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STUB_SPEAKER_CRC", null);
+            }
+        }
+
+        [Fact]
+        public void StatusRequestCarriesEachVersionByteOfTheFirmwareFile()
+        {
+            Form update = OpenUpdatePageStep2(Ui.Start());
+            byte[] image = Firmware();
+            image[0x0E] = 12;
+            File.WriteAllBytes(Ui.Field<string>(update, "speaker_fw_path"), image);
+            TextWriter console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                Ui.Run(() => Ui.Call(update, "checkRemoteStatus", Ui.Call(update, "getOTAFileVersion"), 0, 30));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            // TLV 1 holds the version 1.0.12.0 in four bytes.
+            Assert.Contains("Check Remote Status: 09 01 80 27 00 01 04 00 01 00 0C 00 02 02 00", log.ToString());
+            Ui.Leave(update);
         }
 
         [Fact]
@@ -92,6 +126,10 @@ namespace FirmwareUpdater.Tests
 
             status[5] = 0x7E;
             Assert.False((bool)Ui.Call(page, "ota_cmd_request_upgrade", status));
+            // A refused upgrade leaves the page in prepare, where the watchdog fails the update in time.
+            typeof(Form_Update).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(page, eSTATE.STATE_PREPARE);
+            Ui.Call(page, "Sender_CharacteristicValueChanged", null, status);
+            Assert.Equal(eSTATE.STATE_PREPARE, Ui.Field<eSTATE>(page, "state"));
             Assert.False((bool)Ui.Call(page, "ota_cmd_request_upgrade", Frame(1, 0x7F, 4, 0)));
             Ui.Run(() => page.Dispose());
         }
