@@ -15,7 +15,7 @@ namespace WelsaTec
     private Point lastPoint;
     private Process mBLESetting;
     private bool isBlePrompt = false;
-    private System.ComponentModel.IContainer components = (System.ComponentModel.IContainer) null;
+    private System.ComponentModel.IContainer components = null;
     private Label labelHeader;
     private Label labelNote1;
     private UILinkLabel labelNote2;
@@ -37,11 +37,11 @@ namespace WelsaTec
       this.SetStyle(ControlStyles.UserPaint, true);
       this.SetStyle(ControlStyles.AllPaintingInWmPaint, true);
       this.SetStyle(ControlStyles.DoubleBuffer, true);
-      this.labelHeader.Text = this.Text = string.Format(ResourceStr.Title, (object) Common.updateInfo.product_name.ToUpper());
+      this.labelHeader.Text = this.Text = string.Format(ResourceStr.Title, Common.updateInfo.product_name.ToUpper());
       this.labelHeader.ForeColor = Common.greendarktheme;
-      if (MelriZa.Common.fordummy)
+      if (Common.fordummy)
         this.labelHeader.Text += "(DUMMY)";
-      this.BackgroundImage = (Image) Resources.JolinT3_Start;
+      this.BackgroundImage = Resources.JolinT3_Start;
       this.buttonCancel.Text = ResourceStr.cancel;
       this.buttonNext.Text = ResourceStr.next;
       this.ForeColor = Color.WhiteSmoke;
@@ -51,25 +51,25 @@ namespace WelsaTec
       this.labelPleaseNote.Text = ResourceStr.welcomenote;
       this.labelNote1.Text = ResourceStr.laptoppower;
       this.labelNote2.Text = ResourceStr.shutdownrazerapps;
-      if (this.IsNotWin81AndLater())
-        this.IsNotBLESupport();
+      if (this.IsWin8OrLater())
+        this.IsBLEReady();
     }
 
     private void buttonCancel_Click(object sender, EventArgs e)
     {
-      this.buttonCancel.BackgroundImage = (Image) Resources.button_cancel_clicked;
-      Common.NextPage = MelriZa.PageIndex.Close;
+      this.buttonCancel.BackgroundImage = Resources.button_cancel_clicked;
+      Common.NextPage = PageIndex.Close;
       this.Close();
     }
 
     private void buttonCancel_MouseEnter(object sender, EventArgs e)
     {
-      this.buttonCancel.BackgroundImage = (Image) Resources.button_cancel_hover;
+      this.buttonCancel.BackgroundImage = Resources.button_cancel_hover;
     }
 
     private void buttonCancel_MouseLeave(object sender, EventArgs e)
     {
-      this.buttonCancel.BackgroundImage = (Image) Resources.button_cancel_normal;
+      this.buttonCancel.BackgroundImage = Resources.button_cancel_normal;
     }
 
     private void Form_Guide_MouseMove(object sender, MouseEventArgs e)
@@ -82,15 +82,15 @@ namespace WelsaTec
 
     private void Form_Guide_MouseDown(object sender, MouseEventArgs e)
     {
-      Trace.WriteLine(string.Format("MouseDown at: {0},{1}.", (object) e.X, (object) e.Y));
+      Trace.WriteLine(string.Format("MouseDown at: {0},{1}.", e.X, e.Y));
       this.lastPoint = new Point(e.X, e.Y);
     }
 
     private void Form_Guide_Shown(object sender, EventArgs e)
     {
-      Common.NextPage = MelriZa.PageIndex.Close;
-      float num = (float) this.Width / 730f;
-      while ((float) this.labelHeader.Width > (float) this.Width - (float) Common.logowidth * num - 50f)
+      Common.NextPage = PageIndex.Close;
+      float nScale = this.Width / 730f;
+      while (this.labelHeader.Width > this.Width - Common.logowidth * nScale - 50f)
         this.labelHeader.Font = new Font(this.labelHeader.Font.FontFamily, this.labelHeader.Font.Size - 1f);
       this.buttonNext.Location = new Point(this.Size.Width - this.buttonNext.Width - 40, this.Size.Height - this.buttonNext.Height - Common.hspacebtnbottom);
       this.buttonCancel.Location = new Point(this.buttonNext.Location.X - Common.wspacebutton - this.buttonCancel.Width, this.buttonNext.Location.Y);
@@ -98,7 +98,7 @@ namespace WelsaTec
 
     private void buttonNext_Click(object sender, EventArgs e)
     {
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_click;
+      this.buttonNext.BackgroundImage = Resources.button_update_click;
       if (this.backgroundWorker_close_synapse.IsBusy)
         return;
       this.backgroundWorker_close_synapse.RunWorkerAsync();
@@ -106,17 +106,17 @@ namespace WelsaTec
 
     private void buttonNext_MouseDown(object sender, MouseEventArgs e)
     {
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_normal;
+      this.buttonNext.BackgroundImage = Resources.button_update_normal;
     }
 
     private void buttonNext_MouseEnter(object sender, EventArgs e)
     {
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_hover;
+      this.buttonNext.BackgroundImage = Resources.button_update_hover;
     }
 
     private void buttonNext_MouseLeave(object sender, EventArgs e)
     {
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_normal;
+      this.buttonNext.BackgroundImage = Resources.button_update_normal;
     }
 
     private void backgroundWorker_close_synapse_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -131,11 +131,11 @@ namespace WelsaTec
 
     private void backgroundWorker_close_synapse_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
     {
-      Common.NextPage = MelriZa.PageIndex.FormUpdater;
+      Common.NextPage = PageIndex.FormUpdater;
       this.Close();
     }
 
-    private bool IsNotWin81AndLater()
+    private bool IsWin8OrLater()
     {
       Version osVersion = Environment.OSVersion.Version;
       Version version = new Version("6.2");
@@ -147,20 +147,20 @@ namespace WelsaTec
         this.labelNote1.ForeColor = Color.Red;
         this.labelNote2.Text = string.Empty;
         this.buttonNext.Enabled = false;
-        this.buttonNext.BackgroundImage = (Image) Resources.button_update_disabled;
+        this.buttonNext.BackgroundImage = Resources.button_update_disabled;
         return false;
       }
       return true;
     }
 
-    private bool IsNotBLESupport()
+    private bool IsBLEReady()
     {
       ServiceInterface serviceInterface = new ServiceInterface();
-      bool isEnable1 = false;
-      bool isEnable2 = false;
+      bool havebt = false;
+      bool bton = false;
       bool not_support = true;
-      serviceInterface.haveBT(ref isEnable1, ref isEnable2, ref not_support);
-      if (!isEnable1 | not_support)
+      serviceInterface.haveBT(ref havebt, ref bton, ref not_support);
+      if (!havebt || not_support)
       {
         this.labelPleaseNote.Text = string.Empty;
         this.labelWelcomeMSG1.Text = ResourceStr.checkandupdateprompt;
@@ -170,10 +170,10 @@ namespace WelsaTec
         this.labelNote2.Text = ResourceStr.pleaseusepcwithble;
         this.isBlePrompt = true;
         this.buttonNext.Enabled = false;
-        this.buttonNext.BackgroundImage = (Image) Resources.button_update_disabled;
+        this.buttonNext.BackgroundImage = Resources.button_update_disabled;
         return false;
       }
-      if (!isEnable2)
+      if (!bton)
       {
         this.labelPleaseNote.Text = string.Empty;
         this.labelWelcomeMSG1.Text = ResourceStr.checkandupdateprompt;
@@ -185,7 +185,7 @@ namespace WelsaTec
         this.labelNote2.ForeColor = Color.White;
         this.isBlePrompt = true;
         this.buttonNext.Enabled = false;
-        this.buttonNext.BackgroundImage = (Image) Resources.button_update_disabled;
+        this.buttonNext.BackgroundImage = Resources.button_update_disabled;
         return false;
       }
       this.labelWelcomeMSG1.Text = ResourceStr.guidemessage;
@@ -196,7 +196,7 @@ namespace WelsaTec
       this.labelNote2.Text = ResourceStr.shutdownrazerapps;
       this.isBlePrompt = false;
       this.buttonNext.Enabled = true;
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_normal;
+      this.buttonNext.BackgroundImage = Resources.button_update_normal;
       return true;
     }
 
@@ -221,14 +221,14 @@ namespace WelsaTec
     private void backgroundWorker_open_bt_setting_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
     {
       this.mBLESetting?.Dispose();
-      this.mBLESetting = (Process) null;
-      int num1 = 100;
-      int num2 = 1000 / num1;
-      for (int index = 0; index < num2; ++index)
+      this.mBLESetting = null;
+      int interval = 100;
+      int tries = 1000 / interval;
+      for (int i = 0; i < tries; ++i)
       {
-        if (this.IsNotBLESupport())
+        if (this.IsBLEReady())
           break;
-        Thread.Sleep(num1);
+        Thread.Sleep(interval);
       }
       Thread.Sleep(100);
     }
@@ -242,7 +242,7 @@ namespace WelsaTec
 
     private void InitializeComponent()
     {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form_Guide));
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form_Guide));
       this.labelHeader = new Label();
       this.labelNote1 = new Label();
       this.labelNote2 = new UILinkLabel();
@@ -306,7 +306,7 @@ namespace WelsaTec
       this.backgroundWorker_close_synapse.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker_close_synapse_RunWorkerCompleted);
       this.buttonCancel.AutoSize = true;
       this.buttonCancel.BackColor = Color.FromArgb(34, 34, 34);
-      this.buttonCancel.BackgroundImage = (Image) Resources.button_cancel_normal;
+      this.buttonCancel.BackgroundImage = Resources.button_cancel_normal;
       this.buttonCancel.BackgroundImageLayout = ImageLayout.Stretch;
       this.buttonCancel.Cursor = Cursors.Default;
       this.buttonCancel.EnabledSet = true;
@@ -329,7 +329,7 @@ namespace WelsaTec
       this.buttonCancel.MouseLeave += new EventHandler(this.buttonCancel_MouseLeave);
       this.buttonNext.AutoSize = true;
       this.buttonNext.BackColor = Color.FromArgb(34, 34, 34);
-      this.buttonNext.BackgroundImage = (Image) Resources.button_update_normal;
+      this.buttonNext.BackgroundImage = Resources.button_update_normal;
       this.buttonNext.BackgroundImageLayout = ImageLayout.Stretch;
       this.buttonNext.Cursor = Cursors.Default;
       this.buttonNext.EnabledSet = true;
@@ -357,15 +357,15 @@ namespace WelsaTec
       this.AutoScaleDimensions = new SizeF(96f, 96f);
       this.AutoScaleMode = AutoScaleMode.Dpi;
       this.BackColor = Color.FromArgb(34, 34, 34);
-      this.BackgroundImage = (Image) Resources.JolinT3_Start;
+      this.BackgroundImage = Resources.JolinT3_Start;
       this.ClientSize = new Size(730, 676);
-      this.Controls.Add((Control) this.buttonCancel);
-      this.Controls.Add((Control) this.buttonNext);
-      this.Controls.Add((Control) this.labelNote1);
-      this.Controls.Add((Control) this.labelNote2);
-      this.Controls.Add((Control) this.labelPleaseNote);
-      this.Controls.Add((Control) this.labelWelcomeMSG1);
-      this.Controls.Add((Control) this.labelHeader);
+      this.Controls.Add(this.buttonCancel);
+      this.Controls.Add(this.buttonNext);
+      this.Controls.Add(this.labelNote1);
+      this.Controls.Add(this.labelNote2);
+      this.Controls.Add(this.labelPleaseNote);
+      this.Controls.Add(this.labelWelcomeMSG1);
+      this.Controls.Add(this.labelHeader);
       this.ForeColor = Color.Transparent;
       this.FormBorderStyle = FormBorderStyle.None;
       this.Icon = (Icon) resources.GetObject("$this.Icon");
