@@ -242,7 +242,7 @@ namespace WelsaTec
                     return;
                 }
 
-                string fwVersion2 = getOTAFileVersion();
+                string fwVersion = getOTAFileVersion();
 
                 this.labelPromptMessage.Visible = true;
                 this.labelPromptMessage.ForeColor = Common.greendarktheme;
@@ -265,7 +265,7 @@ namespace WelsaTec
 
                 Thread.Sleep(50);
 
-                checkRemoteStatus(fwVersion2, mOTAMode, mBatteryThreshold);
+                checkRemoteStatus(fwVersion, mOTAMode, mBatteryThreshold);
             }
         }
 
@@ -508,22 +508,22 @@ namespace WelsaTec
             }
 
             byte[] tlvLengthBytes = assembleTLV(0x80, TLVsLength, null);
-            byte[] bytes_1 = new byte[2 + tlvLengthBytes.Length + TLVsLength];
+            byte[] command = new byte[2 + tlvLengthBytes.Length + TLVsLength];
             int j = 0;
-            bytes_1[j++] = (byte)serverID;
-            bytes_1[j++] = (byte)commandID;
-            Array.Copy(tlvLengthBytes, 0, bytes_1, j, tlvLengthBytes.Length);
+            command[j++] = (byte)serverID;
+            command[j++] = (byte)commandID;
+            Array.Copy(tlvLengthBytes, 0, command, j, tlvLengthBytes.Length);
             j += tlvLengthBytes.Length;
             if ((subTLVs != null) && (subTLVs.Count > 0))
             {
                 foreach (byte[] tlv in subTLVs)
                 {
-                    Array.Copy(tlv, 0, bytes_1, j, tlv.Length);
+                    Array.Copy(tlv, 0, command, j, tlv.Length);
                     j += tlv.Length;
                 }
             }
 
-            return bytes_1;
+            return command;
         }
 
         private byte[] assembleTLV(int type, int length, byte[] value)
@@ -611,10 +611,10 @@ namespace WelsaTec
             {
                 if (i > 0)
                     builder.Append('.');
-                builder.Append(((int)tmpBytes[i]).ToString("D"));
+                builder.Append(tmpBytes[i].ToString("D"));
             }
 
-            Array.Copy(srcBytes, 0x38, mVRAM, 0, 16);
+            Array.Copy(srcBytes, 0x38, mVRAM, 0, mVRAM.Length);
 
             return builder.ToString();
         }
@@ -867,7 +867,7 @@ namespace WelsaTec
                             await Task.Delay(100);
                         }
 
-                        Console.WriteLine($"Send Package {bRes.ToString()}: {Utils.byteToHexString(bytes)}");
+                        Console.WriteLine($"Send Package {bRes}: {Utils.byteToHexString(bytes)}");
 
                         i++;
                     }
@@ -1070,8 +1070,8 @@ namespace WelsaTec
                                 return;
                             }
 
-                            string fwVersion2 = getOTAFileVersion();
-                            checkRemoteStatus(fwVersion2, mOTAMode, mBatteryThreshold);
+                            string fwVersion = getOTAFileVersion();
+                            checkRemoteStatus(fwVersion, mOTAMode, mBatteryThreshold);
                             mRetryTimes++;
                         }
                     }
