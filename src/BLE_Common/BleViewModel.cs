@@ -154,8 +154,8 @@ namespace BLE_Common
         {
             if (_notifyCharacteristic != null)
             {
-                GattCommunicationStatus gattCommunicationStatus = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
-                GattClientCharacteristicConfigurationDescriptorValue.None); ;
+                await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                GattClientCharacteristicConfigurationDescriptorValue.None);
             }
 
             if (_selectedDevice != null)
@@ -164,22 +164,21 @@ namespace BLE_Common
             }
         }
 
-        public async Task OpenDevice(string deviceName)
+        public async Task OpenDevice(string deviceId)
         {
             try
             {
-                if (string.IsNullOrEmpty(deviceName))
+                if (string.IsNullOrEmpty(deviceId))
                 {
                     return;
                 }
-                string id = deviceName;
-                if (!string.IsNullOrEmpty(id))
+                if (!string.IsNullOrEmpty(deviceId))
                 {
                     if (_selectedDevice != null)
                     {
                         await CloseDevice();
                     }
-                    _selectedDevice = await BluetoothLEDevice.FromIdAsync(id).AsTask().TimeoutAfter(_timeout);
+                    _selectedDevice = await BluetoothLEDevice.FromIdAsync(deviceId).AsTask().TimeoutAfter(_timeout);
 
                     _writeCharacteristic = null;
                     _notifyCharacteristic = null;
@@ -294,10 +293,10 @@ namespace BLE_Common
                             subBytes = new byte[createcmd.Length - i * 64];
                             Array.Copy(createcmd, i * 64, subBytes, 0, createcmd.Length - i * 64);
                         }
-                        var writer = Utilities.FormatData(String.Join(" ", subBytes.Select(b => b.ToString("X2"))), DataFormat.Hex);
+                        var buffer = Utilities.FormatData(String.Join(" ", subBytes.Select(b => b.ToString("X2"))), DataFormat.Hex);
                         
 
-                        GattWriteResult result = await _writeCharacteristic.WriteValueWithResultAsync(writer, GattWriteOption.WriteWithoutResponse);
+                        GattWriteResult result = await _writeCharacteristic.WriteValueWithResultAsync(buffer, GattWriteOption.WriteWithoutResponse);
                         if (result.Status == GattCommunicationStatus.Success)
                         {
                             MessageChanged(MsgType.SendCmd_Result, "Send Command Sucess!");
