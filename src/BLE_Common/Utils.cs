@@ -19,8 +19,7 @@ namespace BLE_Common
             string text = string.Empty;
             foreach (byte b in buffer)
             {
-                string text2 = string.Format("{0:X2} ", b);
-                text += text2;
+                text += string.Format("{0:X2} ", b);
             }
             return text;
         }

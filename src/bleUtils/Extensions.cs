@@ -22,7 +22,7 @@ namespace bleUtils {
                 {
                     ;
                 }
-                while ((asyncOperation.Status == Windows.Foundation.AsyncStatus.Started));
+                while (asyncOperation.Status == Windows.Foundation.AsyncStatus.Started);
                 // by now we have completed the work so get return the result
                 return asyncOperation.GetResults();
             });
@@ -35,15 +35,15 @@ namespace bleUtils {
         
         public static byte[] ToData(this string hex) {
             hex = hex.Replace(" ", "").Trim();
-            if ((hex.Length % 2 == 1)) {
+            if (hex.Length % 2 == 1) {
                 // An odd digit count is padded on the left: "ABC" becomes "0ABC", giving {0x0A,
                 // 0xBC}; any pair that is not hex makes Convert.ToByte throw FormatException.
-                hex = ("0" + hex);
+                hex = "0" + hex;
             }
-            int length = (hex.Length / 2);
+            int length = hex.Length / 2;
             byte[] data = new byte[length];
-            for (int i = 0; (i < length); i = (i + 1)) {
-                data[i] = System.Convert.ToByte(hex.Substring((i * 2), 2), 16);
+            for (int i = 0; i < length; i++) {
+                data[i] = System.Convert.ToByte(hex.Substring(i * 2, 2), 16);
             }
             return data;
         }
