@@ -57,8 +57,7 @@ namespace MelriZa
             string sFwVersion = string.Empty;
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -89,8 +88,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -117,8 +115,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -147,8 +144,7 @@ namespace MelriZa
             byte[] serialnumber = new byte[16];
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -178,8 +174,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -206,8 +201,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -234,8 +228,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -262,8 +255,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -290,8 +282,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -317,8 +308,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -344,8 +334,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -372,8 +361,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
@@ -400,8 +388,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 ivid = 0;
-                ivid = System.Convert.ToInt32(sVID, 16);
+                Int32 ivid = System.Convert.ToInt32(sVID, 16);
                 Int32 ipid = System.Convert.ToInt32(sPID, 16);
                 UInt16 vid = (UInt16)ivid;
                 UInt16 pid = (UInt16)ipid;
